@@ -6,13 +6,11 @@ using System.Threading;
 
 using Torlalor.UpdateManager.UpdateModel;
 using Torlalor.UpdateManager.PackageInformation;
-using Torlalor.UpdateManager.SmartlinkLogging;
 using Torlalor.UpdateManager.Utilities;
 using Torlalor.UpdateManager.Errors;
 using Torlalor.UpdateManager.ServicesCommon;
 using Torlalor.UpdateManager.FCL_Wrappers;
 using Torlalor.UpdateManager;
-using Torlalor.UpdateManager.UpdateProcess.ResumeController;
 
 namespace Torlalor.UpdateManager.UpdateProcess {
 	#region UpdateDownloader Class

@@ -2098,8 +2098,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                 raiseEvent = true;
             }
 
-            // Need to handle the downloads that we've lost connection on.  This would happen AFTER
-            // we've raised the event so that they can handle the first bit first (stop downloads)
+            // Need to handle the downloads that we've lost connection on, then raise the event once.
             if (firstError == true && !_cancelInProgress && !_cancelled)
             {
                 lock (_syncLock)
@@ -2110,7 +2109,6 @@ namespace Torlalor.UpdateManager.UpdateProcess
                         FireEvent(UpdateProcessControllerEvent.UpdateDownloaded, new UpdateStatusEventArgs(downloader.Update, false, e.Error.ErrorNumber));
                         _failedDownloads.Add(downloader.Update);
                     }
-                    raiseEvent = false;
                 }
             }
 

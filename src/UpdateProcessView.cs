@@ -16,7 +16,6 @@ using Torlalor.UpdateManager.UpdateProcess.Properties;
 using Xceed.Grid;
 using Xceed.Grid.Editors;
 using Xceed.Grid.Viewers;
-using Torlalor.UpdateManager.UpdatesMetadataManager;
 
 namespace Torlalor.UpdateManager.UpdateProcess
 {
