@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Torlalor.UpdateManager.Remoting;
+using Torlalor.UpdateManager.UpdateModel;
+using Torlalor.UpdateManager.UpdateProcess;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace UpdateManager.Tests
+{
+    /// <summary>
+    /// Jobs run against the update server and installer service stand-ins.
+    /// </summary>
+    public class StandInTests
+    {
+        // J2: an update is downloaded over HTTP into its local directory and checked.
+        [Fact]
+        public void HttpDownloadArrivesWholeAndValid()
+        {
+            using (new StandIns())
+            {
+                Update update = Catalog()[0];
+                UpdateStatusEventArgs result = DownloaderTests.Download(update);
+                Assert.True(result.Success);
+                Assert.Equal(update.PrimaryFile.Size, new FileInfo(update.LocalDirectory + update.PrimaryFile.FileName).Length);
+            }
+        }
+
+        // J3: a partial file is completed with a Range request; only the rest is fetched.
+        [Fact]
+        public void PartialDownloadIsResumed()
+        {
+            using (StandIns standIns = new StandIns())
+            {
+                Update update = Catalog()[0];
+                byte[] whole = File.ReadAllBytes(Path.Combine(standIns.Www, update.PrimaryFile.Location));
+                Directory.CreateDirectory(update.LocalDirectory);
+                File.WriteAllBytes(update.LocalDirectory + update.PrimaryFile.FileName, whole.Take(100).ToArray());
+
+                long fetched = 0;
+                UpdateStatusEventArgs result = null;
+                ManualResetEvent done = new ManualResetEvent(false);
+                UpdateDownloader downloader = new UpdateDownloader(update);
+                downloader.DownloadSizeCalculated += (sender, e) => fetched += e.DownloadSize;
+                downloader.Downloaded += (sender, e) => { result = e; done.Set(); };
+                downloader.StartDownload(false);
+
+                Assert.True(done.WaitOne(TimeSpan.FromSeconds(20)));
+                Assert.True(result.Success);
+                // The first size event reports the 100 bytes already there; the rest are fetched.
+                Assert.Equal(whole.Length, fetched);
+                Assert.Equal(whole, File.ReadAllBytes(update.LocalDirectory + update.PrimaryFile.FileName));
+            }
+        }
+
+        // J9: two queued updates are downloaded and installed in prerequisite order.
+        [Fact]
+        public void UpdatesInstallInPrerequisiteOrder()
+        {
+            using (new StandIns())
+            {
+                IList<Update> catalog = Catalog();
+                List<UpdateStatusEventArgs> installed = new List<UpdateStatusEventArgs>();
+                ManualResetEvent completed = new ManualResetEvent(false);
+                UpdateProcessController controller = new UpdateProcessController();
+                controller.UpdateInstalled += (sender, e) => installed.Add(e);
+                controller.UpdateProcessCompleted += (sender, e) => completed.Set();
+
+                // The dependent update is queued first; it must wait for its prerequisite.
+                controller.StartUpdateProcess(new List<Update> { catalog[1], catalog[0] }, new List<Update>(), 1, null);
+
+                Assert.True(completed.WaitOne(TimeSpan.FromSeconds(60)));
+                Assert.Equal(new[] { catalog[0].Name, catalog[1].Name }, installed.Select(e => e.Update.Name));
+                Assert.All(installed, e => Assert.True(e.Success));
+                Assert.Equal("1.2.0.0", ProductController.GetInstalledProductVersion(catalog[1].ProductId));
+            }
+        }
+
+        /// <summary>
+        /// The example catalog's two updates, through the program's query, with nothing downloaded yet.
+        /// </summary>
+        internal static IList<Update> Catalog()
+        {
+            QueryResults results = new UpdateQuery().QueryForUpdates();
+            List<Update> updates = results.UpdatesRequiringDownload.Concat(results.UpdatesReadyToInstall).ToList();
+            foreach (Update update in updates)
+            {
+                if (Directory.Exists(update.LocalDirectory))
+                {
+                    Directory.Delete(update.LocalDirectory, true);
+                }
+            }
+            return updates.OrderBy(update => update.UpdateVersion).ToList();
+        }
+    }
+}
