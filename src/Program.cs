@@ -46,6 +46,10 @@ namespace Torlalor.UpdateManager.UpdateProcess
             manager.ExitRequired += exit;
             manager.StartUpdateProcess(results.UpdatesRequiringDownload, results.UpdatesReadyToInstall, MaxDownloads, query);
             Application.Run();
+
+            // The update process's threads may still be working after the window asked the
+            // application to exit: end the process rather than wait for them.
+            Environment.Exit(0);
         }
     }
 }
