@@ -2416,7 +2416,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                 FireEvent(UpdateProcessControllerEvent.DownloadSizeCalculated, new DownloadSizeCalculatedEventArgs(0, totSize));
                                 // Starts at most _maxDownloads of the newly queued downloads. The
                                 // rest start as earlier ones finish.
-                                for (int i = 0; i < _maxDownloads && i < masterUpdates.Count; i++)
+                                for (int i = 0; i < _maxDownloads && i < updatesNotFailed.Count; i++)
                                 {
                                     StartDownload(_queuedDownloads.Dequeue());
                                 }
