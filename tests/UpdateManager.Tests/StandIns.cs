@@ -17,7 +17,8 @@ namespace UpdateManager.Tests
         private readonly Process _updateServer;
         private readonly Process _installerService;
 
-        internal StandIns()
+        /// <param name="bytesPerSecond">When above 0, the update server sends update files at this rate.</param>
+        internal StandIns(long bytesPerSecond = 0)
         {
             Www = TestFiles.NewFolder();
             CopyFolder(Path.Combine(RepositoryFolder, "stubs", "UpdateServer", "www"), Www);
@@ -25,7 +26,7 @@ namespace UpdateManager.Tests
             File.Copy(Path.Combine(RepositoryFolder, "stubs", "InstallerService", "products.xml"), Products);
 
             int httpPort = FreePort(), tcpPort = FreePort();
-            _updateServer = Start("UpdateServer.exe", Www, httpPort);
+            _updateServer = Start("UpdateServer.exe", Www, httpPort, bytesPerSecond);
             _installerService = Start("InstallerService.exe", Products, tcpPort);
             SetSetting("UpdateServerUrl", "http://localhost:" + httpPort + "/");
             SetSetting("InstallerServiceUrl", "tcp://localhost:" + tcpPort + "/");
@@ -74,9 +75,9 @@ namespace UpdateManager.Tests
             }
         }
 
-        private static Process Start(string program, string argument, int port)
+        private static Process Start(string program, string argument, int port, long bytesPerSecond = 0)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" \"" + argument + "\" " + port);
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" \"" + argument + "\" " + port + (bytesPerSecond > 0 ? " " + bytesPerSecond : string.Empty));
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             Process process = Process.Start(info);
