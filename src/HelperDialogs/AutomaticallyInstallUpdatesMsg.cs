@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
 using Torlalor.UpdateManager.Localization;
@@ -54,12 +55,14 @@ namespace Torlalor.UpdateProcess.HelperDialogs
       }
 
       /// <summary>
-      /// Clears the postponed state each time the dialog is shown.
+      /// Clears the postponed state each time the dialog is shown, and fits the button in.
       /// </summary>
       protected override void OnLoad(EventArgs e)
       {
          _postponed = false;
          base.OnLoad(e);
+         // Without a control box Mono shrinks the client area; keep the button inside it.
+         ClientSize = new Size(ClientSize.Width, Math.Max(ClientSize.Height, _postponeButton.Bottom + _messageLabel.Top));
       }
 
       private void _postponeButton_Click(object sender, EventArgs e)
@@ -93,7 +96,7 @@ namespace Torlalor.UpdateProcess.HelperDialogs
          // 
          // _postponeButton
          // 
-         this._postponeButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+         this._postponeButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
          this._postponeButton.Location = new System.Drawing.Point(316, 100);
          this._postponeButton.Name = "_postponeButton";
          this._postponeButton.Size = new System.Drawing.Size(88, 28);
