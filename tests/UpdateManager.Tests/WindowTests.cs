@@ -172,9 +172,7 @@ namespace UpdateManager.Tests
                 try
                 {
                     Update update = StandInTests.Catalog()[0];
-                    MakeReady(standIns, update);
-                    UpdateProcessView view = ui.Invoke(() => Start(new UpdateProcessManager(), new List<Update>(), new List<Update> { update }));
-                    ui.WaitUntil("the dialog shows", () => ProductDialog() != null);
+                    UpdateProcessView view = StartUntilProductDialog(standIns, ui, update);
 
                     product.Kill();
                     ui.WaitUntil("the dialog closes", () => ProductDialog() == null, 10);
@@ -199,9 +197,7 @@ namespace UpdateManager.Tests
                 try
                 {
                     Update update = StandInTests.Catalog()[0];
-                    MakeReady(standIns, update);
-                    UpdateProcessView view = ui.Invoke(() => Start(new UpdateProcessManager(), new List<Update>(), new List<Update> { update }));
-                    ui.WaitUntil("the dialog shows", () => ProductDialog() != null);
+                    UpdateProcessView view = StartUntilProductDialog(standIns, ui, update);
 
                     ui.Invoke(() => ((Button)Get(ProductDialog(), "_cancelButton")).PerformClick());
                     ui.WaitUntil("the process ends", () => (bool)Get(view, "_complete"), 10);
@@ -339,6 +335,17 @@ namespace UpdateManager.Tests
         }
 
         // Puts the update's file in its folder, as a finished download leaves it.
+        /// <summary>
+        /// Starts the process with the update ready to install and waits for the "close product" dialog.
+        /// </summary>
+        private static UpdateProcessView StartUntilProductDialog(StandIns standIns, UiThread ui, Update update)
+        {
+            MakeReady(standIns, update);
+            UpdateProcessView view = ui.Invoke(() => Start(new UpdateProcessManager(), new List<Update>(), new List<Update> { update }));
+            ui.WaitUntil("the dialog shows", () => ProductDialog() != null);
+            return view;
+        }
+
         private static void MakeReady(StandIns standIns, Update update)
         {
             Directory.CreateDirectory(update.LocalDirectory);
