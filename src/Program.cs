@@ -32,23 +32,36 @@ namespace Torlalor.UpdateManager.UpdateProcess
             {
                 results = query.QueryForUpdates();
             }
-            catch (ErrorException e)
+            catch (Exception e)
             {
+                // As the installer loop does: an error shows its own number, anything else the unknown error.
                 UpdateProcessManager.Logger.TryLog(null, e);
-                ErrorDialog.Show(null, e.ErrorNumber, LocaleManager.GetErrorDescription(e.ErrorNumber), LocaleManager.GetErrorDetails(e.ErrorNumber));
+                ErrorException error = e as ErrorException ?? new ErrorException(DownloadManagerErrors.APPLICATION_UNKNOWN_ERROR, e);
+                ErrorDialog.Show(null, error.ErrorNumber, LocaleManager.GetErrorDescription(error.ErrorNumber), LocaleManager.GetErrorDetails(error.ErrorNumber));
                 return;
             }
 
             SynchronizationContext uiContext = new WindowsFormsSynchronizationContext();
             UpdateProcessManager manager = new UpdateProcessManager();
-            EventHandler exit = (sender, e) => uiContext.Post(state => Application.ExitThread(), null);
+            // The events are raised on the update process's threads, which still have work to do
+            // (history, server records): end the message loop once the raising thread has ended.
+            EventHandler exit = (sender, e) =>
+            {
+                Thread raising = Thread.CurrentThread;
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    raising.Join();
+                    uiContext.Post(ended => Application.ExitThread(), null);
+                });
+            };
             manager.UpdateProcessFinished += exit;
             manager.ExitRequired += exit;
+            manager.RestartRequired += exit;
             manager.StartUpdateProcess(results.UpdatesRequiringDownload, results.UpdatesReadyToInstall, MaxDownloads, query);
             Application.Run();
 
-            // The update process's threads may still be working after the window asked the
-            // application to exit: end the process rather than wait for them.
+            // Other threads of the update process (downloads, progress) may still be running
+            // after the message loop ended: end the process rather than wait for them.
             Environment.Exit(0);
         }
     }

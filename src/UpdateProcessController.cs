@@ -50,6 +50,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
         protected List<Update> _failedInstalls;
 
+        protected List<Update> _skippedInstalls;
+
         protected bool _cancelled;
 
         protected bool _anythingCancelled;
@@ -105,6 +107,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
             _downloadRates = new Dictionary<Update, double>();
             _failedDownloads = new List<Update>();
             _failedInstalls = new List<Update>();
+            _skippedInstalls = new List<Update>();
             _syncLock = new object();
         }
 
@@ -768,6 +771,11 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             }
                         }
                     }
+                    else
+                    {
+                        // Postponed: nothing is installed now, and the process is complete.
+                        Complete();
+                    }
                 }
                 else
                 {
@@ -1378,6 +1386,10 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                 // next queued update is tried.
                                 moreInstallingToDo = true;
                             }
+                        }
+                        else
+                        {
+                            _skippedInstalls.Add(updateToInstall);
                         }
                     }
                     finally
@@ -1993,6 +2005,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     return; // Already cancelled.  Avoid errors when closing final download form.
                 }
                 double downloadRate;
+                bool recordFailure = false;
                 lock (_syncLock)
                 {
                     _activeDownloads.Remove(downloader);
@@ -2013,7 +2026,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     }
                     // Only a successful download moves on to install. A failure is recorded, which
                     // blocks updates that need it as a prerequisite, and it is reported to the
-                    // server when the product name is known.
+                    // server when the product name is known, once the lock is released: the
+                    // other downloads need the lock to go on and free their connections.
                     if (e.Success == true && _cancelInProgress == false && _cancelled == false)
                     {
                         _queuedInstallations.Enqueue(e.Update);
@@ -2023,22 +2037,26 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     {
                         UpdateProcessManager.Logger.TryLog(this, "Failed to download the product : " + e.Update.Name);
                         _failedDownloads.Add(e.Update);
-                        UpdateManagerInstallationLogs installationLogs = new UpdateManagerInstallationLogs();
-                        if (installationLogs != null)
+                        recordFailure = true;
+                    }
+                }
+                if (recordFailure)
+                {
+                    UpdateManagerInstallationLogs installationLogs = new UpdateManagerInstallationLogs();
+                    if (installationLogs != null)
+                    {
+                        string prodName = string.Empty;
+                        try
                         {
-                            string prodName = string.Empty;
-                            try
+                            prodName = ProductController.GetProductName(e.Update.ProductId);
+                            if (!string.IsNullOrEmpty(prodName))
                             {
-                                prodName = ProductController.GetProductName(e.Update.ProductId);
-                                if (!string.IsNullOrEmpty(prodName))
-                                {
-                                    installationLogs.WriteInstallationLogsOnServer(e.Update, prodName, false, false, true);
-                                }
+                                installationLogs.WriteInstallationLogsOnServer(e.Update, prodName, false, false, true);
                             }
-                            catch (Exception ex)
-                            {
-                                UpdateProcessManager.Logger.TryLog(this, ex.Message);
-                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            UpdateProcessManager.Logger.TryLog(this, ex.Message);
                         }
                     }
                 }
@@ -2393,9 +2411,10 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     {
                         foreach (Update update in masterUpdates)
                         {
-                            // Updates that already failed in this session are not queued again, so
-                            // a repeated query cannot loop on the same failure.
-                            if (!_failedDownloads.Contains(update) && !_failedInstalls.Contains(update))
+                            // Updates that already failed, or were skipped after a failure, in this
+                            // session are not queued again, so a repeated query cannot loop on the
+                            // same failure.
+                            if (!_failedDownloads.Contains(update) && !_failedInstalls.Contains(update) && !_skippedInstalls.Contains(update))
                             {
                                 updatesNotFailed.Add(update);
 
@@ -2433,7 +2452,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     List<Update> updatesNotFailed = new List<Update>();
                     foreach (Update update in installerUpdates)
                     {
-                        if (!_failedDownloads.Contains(update) && !_failedInstalls.Contains(update))
+                        if (!_failedDownloads.Contains(update) && !_failedInstalls.Contains(update) && !_skippedInstalls.Contains(update))
                         {
                             updatesNotFailed.Add(update);
                         }

@@ -96,13 +96,8 @@ namespace UpdateManager.Tests
                 try
                 {
                     TestController controller = new TestController();
-                    Thread ui = new Thread(() => controller.StartUpdateProcess(new List<Update>(catalog), new List<Update>(), 1, null));
-                    ui.SetApartmentState(ApartmentState.STA);
-                    ui.IsBackground = true;
-                    ui.Start();
-
-                    AutomaticallyInstallUpdatesMsg dialog = null;
-                    TestController.Poll(() => (dialog = Application.OpenForms.OfType<AutomaticallyInstallUpdatesMsg>().FirstOrDefault()) != null && dialog.IsHandleCreated, "no countdown dialog");
+                    Thread ui;
+                    AutomaticallyInstallUpdatesMsg dialog = StartAutomatic(controller, catalog, out ui);
                     string text = (string)dialog.Invoke(new Func<string>(() => string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text))));
                     Assert.Contains("Example Product", text);
                     Assert.Equal(0, controller.Count(E.UpdateInstalling));
@@ -120,6 +115,66 @@ namespace UpdateManager.Tests
                     StandIns.SetSetting("AutomaticallyInstallUpdates", "false");
                     TestController.Stop(product);
                 }
+            }
+        }
+
+        // Postpone in the countdown installs nothing, leaves the product running and completes the
+        // process (Finished), so the program ends.
+        [Fact]
+        public void PostponedAutomaticInstallationInstallsNothingAndFinishes()
+        {
+            using (new StandIns())
+            {
+                IList<Update> catalog = StandInTests.Catalog();
+                Process product = TestController.StartFakeProduct();
+                StandIns.SetSetting("AutomaticallyInstallUpdates", "true");
+                try
+                {
+                    TestController controller = new TestController();
+                    Thread ui;
+                    AutomaticallyInstallUpdatesMsg dialog = StartAutomatic(controller, catalog, out ui);
+                    dialog.Invoke(new Action(() => dialog.Controls.OfType<Button>().Single().PerformClick()));
+                    controller.WaitFor(E.Finished);
+
+                    Assert.True(ui.Join(TimeSpan.FromSeconds(10)), "the dialog did not close");
+                    Assert.Equal(0, controller.Count(E.UpdateDownloading) + controller.Count(E.UpdateInstalling));
+                    Assert.False(product.HasExited);
+                }
+                finally
+                {
+                    StandIns.SetSetting("AutomaticallyInstallUpdates", "false");
+                    TestController.Stop(product);
+                }
+            }
+        }
+
+        // Without automatic installation an install failure makes the next update be skipped; the
+        // query at the end does not queue the skipped update again, so the process completes failed.
+        [Fact]
+        public void UpdateSkippedAfterAFailedInstallIsNotQueuedAgain()
+        {
+            using (StandIns standIns = new StandIns())
+            {
+                Update skipped = StandInTests.Catalog()[0];
+                string catalogFile = Path.Combine(standIns.Www, UpdateQuery.CatalogUrl);
+                XDocument document = XDocument.Load(catalogFile);
+                document.Root.Elements("Update").Last().Remove();
+                document.Save(catalogFile);
+                Directory.CreateDirectory(skipped.LocalDirectory);
+                File.Copy(Path.Combine(standIns.Www, skipped.PrimaryFile.Location), skipped.LocalDirectory + skipped.PrimaryFile.FileName);
+                Update failing = ReadyToInstall(TestFiles.ShareUpdate("setup.sh", 7, null), "exit 1\n");
+                failing.ProductId = "{00000000-0000-0000-0000-000000000000}";
+
+                TestController controller = new TestController();
+                controller.StartUpdateProcess(new List<Update>(), new List<Update> { failing, skipped }, 1, new UpdateQuery());
+                controller.WaitFor(E.UpdateProcessCompleted);
+
+                UpdateStatusEventArgs installed = controller.Args<UpdateStatusEventArgs>(E.UpdateInstalled).Single();
+                Assert.True(installed.Update == failing && !installed.Success);
+                Assert.Equal(1, controller.Count(E.InstallListPopulated));
+                Assert.Equal(0, controller.Count(E.ErrorOccurred));
+                Assert.True(controller.Args<UpdateProcessCompletedEventArgs>(E.UpdateProcessCompleted).Single().AnyFailed);
+                Assert.Equal("1.0.0.0", ProductController.GetInstalledProductVersion(skipped.ProductId));
             }
         }
 
@@ -169,6 +224,19 @@ namespace UpdateManager.Tests
                 Assert.True(controller.Args<UpdateProcessCompletedEventArgs>(E.UpdateProcessCompleted).Single().AnyFailed);
                 Assert.Equal(0, controller.Count(E.UpdateInstalling));
             }
+        }
+
+        /// <summary>Starts the process with automatic installation on a thread of its own; returns the countdown dialog.</summary>
+        private static AutomaticallyInstallUpdatesMsg StartAutomatic(TestController controller, IList<Update> updates, out Thread ui)
+        {
+            ui = new Thread(() => controller.StartUpdateProcess(new List<Update>(updates), new List<Update>(), 1, null));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+
+            AutomaticallyInstallUpdatesMsg dialog = null;
+            TestController.Poll(() => (dialog = Application.OpenForms.OfType<AutomaticallyInstallUpdatesMsg>().FirstOrDefault()) != null && dialog.IsHandleCreated, "no countdown dialog");
+            return dialog;
         }
 
         /// <summary>Puts the update's installer (the given script) in its folder, as if downloaded.</summary>

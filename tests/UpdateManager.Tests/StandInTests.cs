@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Torlalor.UpdateManager.PackageInformation;
 using Torlalor.UpdateManager.Remoting;
 using Torlalor.UpdateManager.UpdateModel;
 using Torlalor.UpdateManager.UpdateProcess;
@@ -77,6 +78,38 @@ namespace UpdateManager.Tests
                 Assert.Equal(new[] { catalog[0].Name, catalog[1].Name }, installed.Select(e => e.Update.Name));
                 Assert.All(installed, e => Assert.True(e.Success));
                 Assert.Equal("1.2.0.0", ProductController.GetInstalledProductVersion(catalog[1].ProductId));
+            }
+        }
+
+        // A download failing its check while two others hold both connections to the server: its
+        // record reaches the server and the other downloads go on (the record is sent outside the lock).
+        [Fact]
+        public void FailedDownloadIsRecordedWhileTheOthersGoOn()
+        {
+            using (StandIns standIns = new StandIns(2000))
+            {
+                IList<Update> catalog = Catalog();
+                Update bad = new Update { UpdateId = "{BAD}", ProductId = catalog[0].ProductId, Name = "Bad", UpdateVersion = "1.3.0.0" };
+                bad.Files.Add(new FileInformation { FileName = "setup.sh", Location = "UpdateManager/Files/Bad/setup.sh", Size = 800, MD5Hash = new string('0', 32) });
+                Directory.CreateDirectory(Path.Combine(standIns.Www, "UpdateManager", "Files", "Bad"));
+                File.WriteAllText(Path.Combine(standIns.Www, bad.PrimaryFile.Location), new string('#', 800));
+                if (Directory.Exists(bad.LocalDirectory))
+                {
+                    Directory.Delete(bad.LocalDirectory, true);
+                }
+
+                // The bad update holds one connection while the two others ask for theirs: one waits
+                // and takes the bad update's connection when its file is complete.
+                TestController controller = new TestController();
+                controller.Download(new UpdateDownloader(bad));
+                TestController.Poll(() => controller.Count(UpdateProcessControllerEvent.DownloadSizeCalculated) > 0, "the bad update is not downloading");
+                controller.Download(new UpdateDownloader(catalog[0]));
+                controller.Download(new UpdateDownloader(catalog[1]));
+
+                TestController.Poll(() => controller.Count(UpdateProcessControllerEvent.UpdateDownloaded) == 3, "the downloads did not go on");
+                Assert.Equal(new[] { false, true, true }, controller.Args<UpdateStatusEventArgs>(UpdateProcessControllerEvent.UpdateDownloaded).Select(e => e.Success));
+                string records = Path.Combine(standIns.Www, "UpdateManager", "InstallationLogs.txt");
+                TestController.Poll(() => File.Exists(records) && File.ReadAllText(records).Contains("Result=DownloadFailed"), "no record of the failed download");
             }
         }
 
