@@ -88,34 +88,20 @@ namespace UpdateManager.Tests
         [Fact]
         public void AutomaticInstallationWaitsForTheRunningProductThenInstalls()
         {
-            using (new StandIns())
+            WithCountdown((controller, catalog, product, dialog, ui) =>
             {
-                IList<Update> catalog = StandInTests.Catalog();
-                Process product = TestController.StartFakeProduct();
-                StandIns.SetSetting("AutomaticallyInstallUpdates", "true");
-                try
-                {
-                    TestController controller = new TestController();
-                    Thread ui;
-                    AutomaticallyInstallUpdatesMsg dialog = StartAutomatic(controller, catalog, out ui);
-                    string text = (string)dialog.Invoke(new Func<string>(() => string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text))));
-                    Assert.Contains("Example Product", text);
-                    Assert.Equal(0, controller.Count(E.UpdateInstalling));
+                string text = (string)dialog.Invoke(new Func<string>(() => string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text))));
+                Assert.Contains("Example Product", text);
+                Assert.Equal(0, controller.Count(E.UpdateInstalling));
 
-                    TestController.Stop(product);
-                    Assert.True(ui.Join(TimeSpan.FromSeconds(10)), "the dialog did not close");
-                    controller.WaitFor(E.UpdateProcessCompleted);
+                TestController.Stop(product);
+                Assert.True(ui.Join(TimeSpan.FromSeconds(10)), "the dialog did not close");
+                controller.WaitFor(E.UpdateProcessCompleted);
 
-                    Assert.Equal(new[] { catalog[0], catalog[1] }, controller.Args<UpdateStatusEventArgs>(E.UpdateInstalled).Select(e => e.Update));
-                    Assert.All(controller.Args<UpdateStatusEventArgs>(E.UpdateInstalled), e => Assert.True(e.Success));
-                    Assert.Equal(0, controller.Count(E.DownloadListPopulated) + controller.Count(E.InstallListPopulated) + controller.Count(E.UpdateProcessStarted));
-                }
-                finally
-                {
-                    StandIns.SetSetting("AutomaticallyInstallUpdates", "false");
-                    TestController.Stop(product);
-                }
-            }
+                Assert.Equal(new[] { catalog[0], catalog[1] }, controller.Args<UpdateStatusEventArgs>(E.UpdateInstalled).Select(e => e.Update));
+                Assert.All(controller.Args<UpdateStatusEventArgs>(E.UpdateInstalled), e => Assert.True(e.Success));
+                Assert.Equal(0, controller.Count(E.DownloadListPopulated) + controller.Count(E.InstallListPopulated) + controller.Count(E.UpdateProcessStarted));
+            });
         }
 
         // Postpone in the countdown installs nothing, leaves the product running and completes the
@@ -123,29 +109,15 @@ namespace UpdateManager.Tests
         [Fact]
         public void PostponedAutomaticInstallationInstallsNothingAndFinishes()
         {
-            using (new StandIns())
+            WithCountdown((controller, catalog, product, dialog, ui) =>
             {
-                IList<Update> catalog = StandInTests.Catalog();
-                Process product = TestController.StartFakeProduct();
-                StandIns.SetSetting("AutomaticallyInstallUpdates", "true");
-                try
-                {
-                    TestController controller = new TestController();
-                    Thread ui;
-                    AutomaticallyInstallUpdatesMsg dialog = StartAutomatic(controller, catalog, out ui);
-                    dialog.Invoke(new Action(() => dialog.Controls.OfType<Button>().Single().PerformClick()));
-                    controller.WaitFor(E.Finished);
+                dialog.Invoke(new Action(() => dialog.Controls.OfType<Button>().Single().PerformClick()));
+                controller.WaitFor(E.Finished);
 
-                    Assert.True(ui.Join(TimeSpan.FromSeconds(10)), "the dialog did not close");
-                    Assert.Equal(0, controller.Count(E.UpdateDownloading) + controller.Count(E.UpdateInstalling));
-                    Assert.False(product.HasExited);
-                }
-                finally
-                {
-                    StandIns.SetSetting("AutomaticallyInstallUpdates", "false");
-                    TestController.Stop(product);
-                }
-            }
+                Assert.True(ui.Join(TimeSpan.FromSeconds(10)), "the dialog did not close");
+                Assert.Equal(0, controller.Count(E.UpdateDownloading) + controller.Count(E.UpdateInstalling));
+                Assert.False(product.HasExited);
+            });
         }
 
         // Without automatic installation an install failure makes the next update be skipped; the
@@ -226,17 +198,35 @@ namespace UpdateManager.Tests
             }
         }
 
-        /// <summary>Starts the process with automatic installation on a thread of its own; returns the countdown dialog.</summary>
-        private static AutomaticallyInstallUpdatesMsg StartAutomatic(TestController controller, IList<Update> updates, out Thread ui)
+        /// <summary>
+        /// With the stand-ins, the example product running and automatic installation on, starts the
+        /// process on a thread of its own and hands its countdown dialog to the check.
+        /// </summary>
+        private static void WithCountdown(Action<TestController, IList<Update>, Process, AutomaticallyInstallUpdatesMsg, Thread> check)
         {
-            ui = new Thread(() => controller.StartUpdateProcess(new List<Update>(updates), new List<Update>(), 1, null));
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
+            using (new StandIns())
+            {
+                IList<Update> catalog = StandInTests.Catalog();
+                Process product = TestController.StartFakeProduct();
+                StandIns.SetSetting("AutomaticallyInstallUpdates", "true");
+                try
+                {
+                    TestController controller = new TestController();
+                    Thread ui = new Thread(() => controller.StartUpdateProcess(new List<Update>(catalog), new List<Update>(), 1, null));
+                    ui.SetApartmentState(ApartmentState.STA);
+                    ui.IsBackground = true;
+                    ui.Start();
 
-            AutomaticallyInstallUpdatesMsg dialog = null;
-            TestController.Poll(() => (dialog = Application.OpenForms.OfType<AutomaticallyInstallUpdatesMsg>().FirstOrDefault()) != null && dialog.IsHandleCreated, "no countdown dialog");
-            return dialog;
+                    AutomaticallyInstallUpdatesMsg dialog = null;
+                    TestController.Poll(() => (dialog = Application.OpenForms.OfType<AutomaticallyInstallUpdatesMsg>().FirstOrDefault()) != null && dialog.IsHandleCreated, "no countdown dialog");
+                    check(controller, catalog, product, dialog, ui);
+                }
+                finally
+                {
+                    StandIns.SetSetting("AutomaticallyInstallUpdates", "false");
+                    TestController.Stop(product);
+                }
+            }
         }
 
         /// <summary>Puts the update's installer (the given script) in its folder, as if downloaded.</summary>
