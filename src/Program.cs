@@ -41,17 +41,18 @@ namespace Torlalor.UpdateManager.UpdateProcess
                 return;
             }
 
-            SynchronizationContext uiContext = new WindowsFormsSynchronizationContext();
             UpdateProcessManager manager = new UpdateProcessManager();
             // The events are raised on the update process's threads, which still have work to do
-            // (history, server records): end the message loop once the raising thread has ended.
+            // (history, server records): end the process once the raising thread has ended. The
+            // message loop is left running, so the window is never destroyed while the view's
+            // progress bar refresh thread still posts to it.
             EventHandler exit = (sender, e) =>
             {
                 Thread raising = Thread.CurrentThread;
                 ThreadPool.QueueUserWorkItem(state =>
                 {
                     raising.Join();
-                    uiContext.Post(ended => Application.ExitThread(), null);
+                    Environment.Exit(0);
                 });
             };
             manager.UpdateProcessFinished += exit;
@@ -60,8 +61,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
             manager.StartUpdateProcess(results.UpdatesRequiringDownload, results.UpdatesReadyToInstall, MaxDownloads, query);
             Application.Run();
 
-            // Other threads of the update process (downloads, progress) may still be running
-            // after the message loop ended: end the process rather than wait for them.
+            // The message loop ended through Application.Exit (the view, the installer): other threads
+            // of the update process (downloads, progress) may still be running, end the process.
             Environment.Exit(0);
         }
     }
