@@ -536,8 +536,14 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 
 			#region Clean Up Directories (if necessary)
 			if (!errorOccurred) {
-				InitializeDownloadDirectories(_update);
-
+				try {
+					InitializeDownloadDirectories(_update);
+				} catch (ErrorException e) {
+					FireEvent(EventName.Downloaded, new UpdateStatusEventArgs(_update, false, e.ErrorNumber));
+					errorOccurred = true;
+				}
+			}
+			if (!errorOccurred) {
 				_paused = paused;
 				if(paused) {
 					_pauseWaitEvent.Reset();
@@ -571,7 +577,10 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 						UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage("File name is outside the update directory: ") + _update.Files[i].FileName);
 						throw new ErrorException(DownloadManagerErrors.DM_INVALID_PARAM);
 					}
-					DownloadFile(_update.Files[i].Location, destinationFilename, _update.Files[i].Size);
+					//A file that failed has been reported: the update is not downloaded any further.
+					if (!DownloadFile(_update.Files[i].Location, destinationFilename, _update.Files[i].Size)) {
+						return;
+					}
 				}
 				#endregion
 
@@ -632,9 +641,10 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 		/// <param name="url">Url from which to download the file</param>
 		/// <param name="destinationFilename">Location to save the file in (local, relative path)</param>
 		/// <param name="fileSize">Size of the file to download.</param>
+		/// <returns>False when the file failed; the failure has been reported with the Downloaded event.</returns>
 		#region Code
 
-		protected virtual void DownloadFile(string url, string destinationFilename, long fileSize) {
+		protected virtual bool DownloadFile(string url, string destinationFilename, long fileSize) {
 			if (url == null) {
 				UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage("Source file is null."));
 				throw new System.ArgumentNullException("url");
@@ -660,6 +670,8 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 			} catch (System.IO.IOException e) {
 				UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage("Error occurred while copying file for update: ") + _update.Name);
 				UpdateProcessManager.Logger.TryLog(this, e);
+				FireEvent(EventName.Downloaded, new UpdateStatusEventArgs(_update, false, (int)DownloadManagerErrors.DM_DOWNLOADERROR));
+				return false;
 			} catch (Torlalor.UpdateManager.Errors.WebErrorException e) {
 				ErrorException ee = e as ErrorException;
 				int errorNum;
@@ -670,12 +682,15 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 					errorNum = (int)DownloadManagerErrors.APPLICATION_UNKNOWN_ERROR;
 				}
 				FireEvent(EventName.Downloaded, new UpdateStatusEventArgs(_update, false, errorNum));
+				return false;
 			} catch (Exception e) {
 				UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage("Error occurred while copying file for update: ") + _update.Name);
 				UpdateProcessManager.Logger.TryLog(this, e);
 				int errorNum = (int)DownloadManagerErrors.DM_DOWNLOADERROR;
 				FireEvent(EventName.Downloaded, new UpdateStatusEventArgs(_update, false, errorNum));
+				return false;
 			}
+			return true;
 		}
 
 		#endregion
@@ -719,6 +734,7 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 					try {
 						if (_update.IsOnNetworkDrive) {
 							sourceStream = GetFileStream(url, FileMode.Open, FileAccess.Read, FileShare.None);
+							sourceStream.Seek(startLocation, SeekOrigin.Begin);
 						} else {
 							httpResponse = comProvider.GetWebResponse(url, (int)startLocation);
 							sourceStream = httpResponse.GetResponseStream();
@@ -813,6 +829,9 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 					} catch (System.Exception e) {
 						UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage("Failed to properly write to destination file while downloading ") + _update.Name);
 						UpdateProcessManager.Logger.TryLog(this, e);
+						if (e is System.IO.IOException) {
+							throw;
+						}
 					}
 				}
 			}
@@ -1034,6 +1053,7 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 				if (_update.IsOnNetworkDrive) {
 					IFileInfo srcFileInfo = GetFileInfo(url);
 					modifiedDate = srcFileInfo.LastWriteTime;
+					contentSize = srcFileInfo.Length;
 				} else {
 					ICommunicationProvider comProvider = GetCommunicationProvider();
 					using (IHttpWebResponse httpResponse = comProvider.GetWebResponse(url)) {

@@ -41,7 +41,7 @@ namespace Torlalor.UpdateManager
         /// <summary>Milliseconds between checks for a connection after standby.</summary>
         public const int TimeDelay = 5000;
 
-        /// <summary>Checks for a connection after standby.</summary>
+        /// <summary>Checks for a connection after standby; also the retries of an empty speed test read.</summary>
         public const int MaximamAttempts = 3;
 
         // Log texts.

@@ -903,6 +903,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             double[] networkSpeed = new double[5];
                             int index = 0;
                             int infinitySpeedUpdateNumber = 0;
+                            int emptyReads = 0;
                             byte[] buffer = new byte[4096];
                             ICommunicationProvider _communicationProvider = GetCommunicationProvider();
                             try
@@ -940,12 +941,11 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                             DateTime end = DateTime.Now;
                                             if (size > 0)
                                             {
-                                                // Bytes are turned into kilobytes per second. size /
-                                                // 1024 is integer division, so whole kilobytes only:
-                                                // 4096 bytes read in 8 ms gives 4 * 1000 / 8 = 500.
-                                                // A read under 1024 bytes gives 0. A read that takes
-                                                // 0 ms divides by zero and gives infinity.
-                                                speed = Math.Round(size / 1024 * 1000 / (end - start).TotalMilliseconds, 6);
+                                                // Bytes are turned into kilobytes per second: 4096
+                                                // bytes read in 8 ms gives 4 * 1000 / 8 = 500, and 512
+                                                // bytes in 8 ms give 62.5. A read that takes 0 ms
+                                                // divides by zero and gives infinity.
+                                                speed = Math.Round(size / 1024d * 1000 / (end - start).TotalMilliseconds, 6);
                                                 // An infinite sample does not go into the speed
                                                 // array. It is only counted, and GetMaxDownloads
                                                 // treats three or more of them as a very fast link.
@@ -972,9 +972,12 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                                 webResponse = _communicationProvider.GetWebResponse("UpdateManager/testPing.txt");
                                                 // A zero-byte read does not count as a sample. The
                                                 // response is reopened and the same iteration runs
-                                                // again, so the loop keeps going until five reads
-                                                // return data.
-                                                iteration--; //do not increment iteration, run the test again
+                                                // again, up to MaximamAttempts times in all; after
+                                                // that an empty read leaves its slot at 0.
+                                                if (++emptyReads <= UpdateManagerConstants.MaximamAttempts)
+                                                {
+                                                    iteration--; //do not increment iteration, run the test again
+                                                }
                                             }
                                         }
                                     }

@@ -141,8 +141,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
                 }
                 else
                 {
-                    locked = true;
                     isSelfUpdate = LockProduct();
+                    locked = isSelfUpdate;
                 }
 
                 if (isSelfUpdate)
@@ -251,10 +251,12 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(filePath);
                     Logger.DefaultInstance.TryLog(this, Torlalor.UpdateManager.Utilities.LogMessages.GetLogMessage("Installer certificate subject: ") + cert.Subject);
 
-                    if (cert.Subject.ToLowerInvariant().Contains(UpdateManagerConstants.TorlalorCommonName) ||
-                        cert.Subject.ToLowerInvariant().Contains(UpdateManagerConstants.MicrosoftCommonName) ||
-                        cert.Subject.ToLowerInvariant().Contains(UpdateManagerConstants.MCRCommonName) ||
-                        cert.Subject.ToLowerInvariant().Contains(UpdateManagerConstants.IDSCCommonName))
+                    // Each name of the subject is compared whole, so only a signer with that common name is accepted.
+                    var subjectNames = cert.SubjectName.Decode(System.Security.Cryptography.X509Certificates.X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (Array.IndexOf(subjectNames, UpdateManagerConstants.TorlalorCommonName) >= 0 ||
+                        Array.IndexOf(subjectNames, UpdateManagerConstants.MicrosoftCommonName) >= 0 ||
+                        Array.IndexOf(subjectNames, UpdateManagerConstants.MCRCommonName) >= 0 ||
+                        Array.IndexOf(subjectNames, UpdateManagerConstants.IDSCCommonName) >= 0)
                     {
                         finalResult = true;
                     }

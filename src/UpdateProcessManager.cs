@@ -192,6 +192,13 @@ namespace Torlalor.UpdateManager.UpdateProcess
         
         protected virtual void Controller_Finished(object sender, EventArgs e)
         {
+            // The process is over: another one may be started.
+            lock (m_lockObject)
+            {
+                m_controller = null;
+                m_view = null;
+            }
+
             OnUpdateProcessFinished();
         }
 

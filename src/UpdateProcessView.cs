@@ -461,6 +461,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
          // Show the form.
          _productRunningForm.ShowDialog();
+         _productRunningForm.UpdateProcessCancelledFromProductRunningForm -= new EventHandler<CancelEventArgs>(this.ProductRunningForm_UpdateProcessCancelledFromProductRunningForm);
+         _productRunningForm.Dispose();
       }
 
       /// <summary>
@@ -538,6 +540,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
             }
             if (!UpdateProcessController.updateInstallingStatus.ContainsValue(false))
             {
+                _complete = true;
                 System.Windows.Forms.Application.Exit();
             }
          }
@@ -691,9 +694,11 @@ namespace Torlalor.UpdateManager.UpdateProcess
                   UpdateProcessController.updateInstallingStatus.Remove(e.Update);
                }
             }
-            // Exits as soon as every remaining update is marked done or the map is empty.
+            // Exits as soon as every remaining update is marked done or the map is empty. Complete
+            // lets an open form finish the process on FormClosing, which cancels the exit.
             if (!UpdateProcessController.updateInstallingStatus.ContainsValue(false))
             {
+                _complete = true;
                 System.Windows.Forms.Application.Exit();               
             }
          }

@@ -34,6 +34,13 @@ namespace UpdateManager.Tests
             Update badSize = TestFiles.ShareUpdate(source, new FileInfo(source).Length + 1, sha2);
             result = Download(badSize);
             Assert.Equal((int)DownloadManagerErrors.DM_INVALIDDATASIZE, result.ErrorCode);
+
+            // A partial copy, newer than the file on the share, is completed from where it stopped.
+            File.SetLastWriteTime(source, DateTime.Now.AddHours(-1));
+            Update partial = TestFiles.ShareUpdate(source, new FileInfo(source).Length, sha2);
+            Directory.CreateDirectory(partial.LocalDirectory);
+            File.WriteAllText(partial.LocalDirectory + "setup.sh", "echo ");
+            Assert.True(Download(partial).Success);
         }
 
         internal static UpdateStatusEventArgs Download(Update update)

@@ -38,6 +38,13 @@ namespace UpdateManager.Tests
             escaping.Files[0].FileName = "../" + escaping.UpdateId + ".sh";
             Assert.Equal((int)DownloadManagerErrors.DM_INVALID_PARAM, DownloaderTests.Download(escaping).ErrorCode);
             Assert.False(File.Exists(Path.Combine(UpdateManagerConstants.DownloadDirectory, escaping.UpdateId + ".sh")));
+
+            // A file where the update's subfolder must go: the folder can't be made and the download fails.
+            Update blocked = TestFiles.ShareUpdate(source, 7, null);
+            blocked.Files[0].FileName = "sub/setup.sh";
+            Directory.CreateDirectory(blocked.LocalDirectory);
+            File.WriteAllText(blocked.LocalDirectory + "sub", string.Empty);
+            Assert.Equal((int)DownloadManagerErrors.DM_NOT_ENOUGH_RIGHT, DownloaderTests.Download(blocked).ErrorCode);
         }
 
         // J11: a restart-required update is announced (UpdateInstallingRestartRequired) before it

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Torlalor.UpdateManager.Errors;
 using Torlalor.UpdateManager.PackageInformation;
 using Torlalor.UpdateManager.Remoting;
 using Torlalor.UpdateManager.UpdateModel;
@@ -28,6 +29,18 @@ namespace UpdateManager.Tests
                 UpdateStatusEventArgs result = DownloaderTests.Download(update);
                 Assert.True(result.Success);
                 Assert.Equal(update.PrimaryFile.Size, new FileInfo(update.LocalDirectory + update.PrimaryFile.FileName).Length);
+
+                // A file that fails ends the update's download: it is reported once and the next file is not fetched.
+                Update broken = Catalog()[1];
+                broken.Files.Insert(0, new FileInformation { FileName = "missing.sh", Location = "UpdateManager/Files/missing.sh", Size = 10 });
+                List<UpdateStatusEventArgs> reports = new List<UpdateStatusEventArgs>();
+                UpdateDownloader downloader = new UpdateDownloader(broken);
+                downloader.Downloaded += (sender, e) => reports.Add(e);
+                downloader.StartDownload(false);
+                TestController.Poll(() => reports.Count > 0, "no Downloaded event");
+                Thread.Sleep(1000);
+                Assert.False(reports.Single().Success);
+                Assert.False(File.Exists(broken.LocalDirectory + broken.Files[1].FileName));
             }
         }
 
@@ -78,6 +91,12 @@ namespace UpdateManager.Tests
                 Assert.Equal(new[] { catalog[0].Name, catalog[1].Name }, installed.Select(e => e.Update.Name));
                 Assert.All(installed, e => Assert.True(e.Success));
                 Assert.Equal("1.2.0.0", ProductController.GetInstalledProductVersion(catalog[1].ProductId));
+
+                // A product locked by another updater is not installed, and that lock stands.
+                Assert.True(ProductController.LockProduct(catalog[1].ProductId));
+                ErrorException error = Assert.Throws<ErrorException>(() => new UpdateProcessInstaller(catalog[1]).InstallUpdate());
+                Assert.Equal((int)UpdateManagerErrors.ProductAlreadyRunning, error.ErrorNumber);
+                Assert.False(ProductController.LockProduct(catalog[1].ProductId));
             }
         }
 

@@ -220,7 +220,8 @@ namespace UpdateManager.Tests
             using (StandIns standIns = new StandIns())
             using (UiThread ui = new UiThread())
             {
-                Update update = StandInTests.Catalog()[0];
+                IList<Update> catalog = StandInTests.Catalog();
+                Update update = catalog[0];
                 MakeReady(standIns, update);
                 ManualResetEvent finished = new ManualResetEvent(false);
                 UpdateProcessManager manager = new UpdateProcessManager();
@@ -240,6 +241,43 @@ namespace UpdateManager.Tests
                 Assert.False(finished.WaitOne(0));
                 FinishWithOk(ui, view);
                 Assert.True(finished.WaitOne(TimeSpan.FromSeconds(10)), "UpdateProcessFinished not raised");
+
+                // Once finished, the manager starts another process.
+                MakeReady(standIns, catalog[1]);
+                FinishWithOk(ui, ui.Invoke(() => Start(manager, new List<Update>(), new List<Update> { catalog[1] })));
+            }
+        }
+
+        // J13 with the window open (an error dialog's owner has its handle): the last install
+        // ends the process instead of hiding the window to the tray.
+        [Fact]
+        public void AutomaticInstallationEndsWithTheWindowOpen()
+        {
+            using (StandIns standIns = new StandIns())
+            using (UiThread ui = new UiThread())
+            {
+                Update update = StandInTests.Catalog()[0];
+                MakeReady(standIns, update);
+                UpdateProcessController.updateInstallingStatus.Clear();
+                StandIns.SetSetting("AutomaticallyInstallUpdates", "true");
+                try
+                {
+                    ManualResetEvent finished = new ManualResetEvent(false);
+                    UpdateProcessManager manager = new UpdateProcessManager();
+                    manager.UpdateProcessFinished += (sender, e) => finished.Set();
+                    UpdateProcessView view = ui.Invoke(() =>
+                    {
+                        UpdateProcessView v = Start(manager, new List<Update>(), new List<Update> { update });
+                        v.Show();
+                        return v;
+                    });
+                    Assert.True(finished.WaitOne(TimeSpan.FromSeconds(30)), "UpdateProcessFinished not raised");
+                    Assert.False(ui.Invoke(() => ((NotifyIcon)Get(view, "notifyIconUM")).Visible));
+                }
+                finally
+                {
+                    StandIns.SetSetting("AutomaticallyInstallUpdates", "false");
+                }
             }
         }
 
