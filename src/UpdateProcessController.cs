@@ -88,7 +88,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
         /// Static, so it is shared by all instances. Once set, it stays set for the life of the
         /// process.
         /// </summary>
-        private static bool flag = false;
+        private static bool updateInstallingStatusFilled = false;
 
         #endregion
 
@@ -609,8 +609,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
             IList<Update> installInternalList = new List<Update>();
             internalTotalList = new List<Update>();
             dialogBoxTimer = new System.Windows.Forms.Timer();
-            UpdateScheduleInfo c_objUpdateScheduleInfo = new UpdateScheduleInfo();
-            scheduleInformation = c_objUpdateScheduleInfo.scheduleInfo;
+            UpdateScheduleInfo updateScheduleInfo = new UpdateScheduleInfo();
+            scheduleInformation = updateScheduleInfo.scheduleInfo;
             // CountDownTime is in minutes, for example 5 gives a 5:00 countdown.
             countDownTimer = new TimeSpan(0, scheduleInformation.CountDownTime, 0);
             frmAutomaticallyInstallUpdatesMsg = new AutomaticallyInstallUpdatesMsg();
@@ -681,9 +681,9 @@ namespace Torlalor.UpdateManager.UpdateProcess
             }
             if (scheduleInformation.AutomaticallyInstallUpdates)
             {
-                foreach (Update internalUpdateList in updatesRequiringDownload)
+                foreach (Update update in updatesRequiringDownload)
                 {
-                    internalTotalList.Add(internalUpdateList);
+                    internalTotalList.Add(update);
                 }
 
                 FormAppKillDialog(updatesRequiringDownload, out prodName, out installInternalList);
@@ -714,25 +714,25 @@ namespace Torlalor.UpdateManager.UpdateProcess
                         {
                             if (requireDownloadList.Count > 0)
                             {
-                                ProductExecutableList prdExeName = new ProductExecutableList();
+                                ProductExecutableList productExecutableList = new ProductExecutableList();
 
-                                IList<ProductExecutableName> lstPrdExecutables = prdExeName.GetProductExecutableName();
-                                foreach (Update updateList in requireDownloadList)
+                                IList<ProductExecutableName> productExecutables = productExecutableList.GetProductExecutableName();
+                                foreach (Update update in requireDownloadList)
                                 {
                                     // At the end of the countdown, updates whose product is still
                                     // running are installed only if ending its process works.
                                     // Updates whose product is not running are installed directly.
-                                    bool prdRunningCheck = ProductController.CheckProductIsRunning(updateList.ProductId);
+                                    bool prdRunningCheck = ProductController.CheckProductIsRunning(update.ProductId);
                                     if (prdRunningCheck)
                                     {
                                         string executableName = null;
-                                        foreach (ProductExecutableName obj in lstPrdExecutables)
+                                        foreach (ProductExecutableName productExecutable in productExecutables)
                                         {
                                             // No break after a match, so if several entries share
                                             // the ProductId, the last one wins.
-                                            if (obj.ProductId == updateList.ProductId)
+                                            if (productExecutable.ProductId == update.ProductId)
                                             {
-                                                executableName = obj.ExecutableName;
+                                                executableName = productExecutable.ExecutableName;
                                             }
                                         }
                                         string reqExeName = null;
@@ -748,18 +748,18 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                                 
                                             }
                                         }
-                                        string prodName1 = ProductController.GetProductName(updateList.ProductId);
+                                        string runningProductName = ProductController.GetProductName(update.ProductId);
                                         bool exeTerminateStatus = CheckTaskKill(reqExeName);
                                         if (exeTerminateStatus)
                                         {
-                                            Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.ProcessKilled) + prodName1);
-                                            installInternalList.Add(updateList);
+                                            Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.ProcessKilled) + runningProductName);
+                                            installInternalList.Add(update);
                                             Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.DialogBoxCloseStatus));
                                         }
                                     }
                                     else
                                     {
-                                        installInternalList.Add(updateList);
+                                        installInternalList.Add(update);
                                     }
                                 }
                                 Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.InstallerThreadStart));
@@ -905,10 +905,10 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             int infinitySpeedUpdateNumber = 0;
                             int emptyReads = 0;
                             byte[] buffer = new byte[4096];
-                            ICommunicationProvider _communicationProvider = GetCommunicationProvider();
+                            ICommunicationProvider communicationProvider = GetCommunicationProvider();
                             try
                             {
-                                IHttpWebResponse webResponse = _communicationProvider.GetWebResponse("UpdateManager/testPing.txt");
+                                IHttpWebResponse webResponse = communicationProvider.GetWebResponse("UpdateManager/testPing.txt");
                                 int size = 0;
                                 double speed;
                                 for (int iteration = 0; iteration < 5; iteration++)
@@ -969,7 +969,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                                 // a new response is requested, so each retry reads
                                                 // from the start of a fresh test response.
                                                 webResponse.Close();
-                                                webResponse = _communicationProvider.GetWebResponse("UpdateManager/testPing.txt");
+                                                webResponse = communicationProvider.GetWebResponse("UpdateManager/testPing.txt");
                                                 // A zero-byte read does not count as a sample. The
                                                 // response is reopened and the same iteration runs
                                                 // again, up to MaximamAttempts times in all; after
@@ -1048,21 +1048,21 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
             bool prdRunningCheck;
             string prdName;
-            // The static flag lets only the first call, across all instances, fill
+            // The static updateInstallingStatusFilled lets only the first call, across all instances, fill
             // updateInstallingStatus. Later calls only check the running state.
-            if (false == flag)
+            if (false == updateInstallingStatusFilled)
             {
-                foreach (Update updateProductList in updateList)
+                foreach (Update update in updateList)
                 {
-                    if (!updateInstallingStatus.ContainsKey(updateProductList))
-                        updateInstallingStatus.Add(updateProductList, false);
+                    if (!updateInstallingStatus.ContainsKey(update))
+                        updateInstallingStatus.Add(update, false);
                 }
             }
 
-            foreach (Update updateProductList in updateList)
+            foreach (Update update in updateList)
             {
-                prdRunningCheck = ProductController.CheckProductIsRunning(updateProductList.ProductId);
-                prdName = ProductController.GetProductName(updateProductList.ProductId);
+                prdRunningCheck = ProductController.CheckProductIsRunning(update.ProductId);
+                prdName = ProductController.GetProductName(update.ProductId);
                 if (prdRunningCheck)
                 {
                     // All products whose name contains "Update Manager" are shown under that
@@ -1077,30 +1077,30 @@ namespace Torlalor.UpdateManager.UpdateProcess
                 }
                 else
                 {
-                    installInternalList.Add(updateProductList);
+                    installInternalList.Add(update);
                 }
 
             }
 
             if (updateInstallingStatus.Count > 0)
             {
-                flag = true;
+                updateInstallingStatusFilled = true;
             }
             if (installInternalList.Count > 0)
             {
-                foreach (Update updateProductService in installInternalList)
+                foreach (Update installableUpdate in installInternalList)
                 {
-                    foreach (Update updateinternalProductList in updateList)
+                    foreach (Update listedUpdate in updateList)
                     {
                         // Compared by reference: only the same Update instance is removed from the
                         // list.
-                        if (updateinternalProductList == updateProductService)
+                        if (listedUpdate == installableUpdate)
                         {
                             // Removes from the caller's list the updates whose product is not
                             // running. Because requireDownloadList is passed in, it shrinks on
                             // each call, and later timer ticks check only the products still
                             // running.
-                            updateList.Remove(updateinternalProductList);
+                            updateList.Remove(listedUpdate);
                             break;
                         }
                     }
@@ -1124,17 +1124,17 @@ namespace Torlalor.UpdateManager.UpdateProcess
             bool terminateStatus = true;
             // An empty or null name matches no process, so nothing is ended and the result is
             // true.
-            Process[] prcessExecutable = Process.GetProcessesByName(executableName);
-            for (int iHolder = 0; iHolder < prcessExecutable.Length; iHolder++)
+            Process[] processes = Process.GetProcessesByName(executableName);
+            for (int i = 0; i < processes.Length; i++)
             {
-                Process procNim = prcessExecutable[iHolder];
+                Process process = processes[i];
 
                 try
                 {
-                    procNim.Kill();
+                    process.Kill();
                     // Waits for the process to end, then gives it extra settling time before the
                     // install starts: 15 seconds for IcenProcess, 5 seconds for any other.
-                    procNim.WaitForExit();
+                    process.WaitForExit();
                     if (executableName == UpdateManagerConstants.IcenProcess)
                         Thread.Sleep(15000);
                     else
@@ -1287,24 +1287,24 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
                 if (updateToInstall != null)
                 {
-                    UpdateScheduleInfo c_objUpdateScheduleInfo = new UpdateScheduleInfo();
+                    UpdateScheduleInfo updateScheduleInfo = new UpdateScheduleInfo();
                     try
                     {
                         // With automatic install on, one failure does not stop the rest. The flag
                         // is cleared before each update. Without automatic install the flag stays
                         // set, and every update dequeued afterwards is skipped instead of
                         // installed.
-                        if (firstFailureDetected && c_objUpdateScheduleInfo.scheduleInfo.AutomaticallyInstallUpdates)
+                        if (firstFailureDetected && updateScheduleInfo.scheduleInfo.AutomaticallyInstallUpdates)
                         {
                             firstFailureDetected = false;
                         }
                         if (updateToInstall.Prerequisites != null)
                         {
-                            foreach (Update firstUpdate in updateToInstall.Prerequisites)
+                            foreach (Update prerequisite in updateToInstall.Prerequisites)
                             {
-                                string ver = ProductController.GetInstalledProductVersion(firstUpdate.ProductId);
+                                string ver = ProductController.GetInstalledProductVersion(prerequisite.ProductId);
                                 System.Version installedVer = new System.Version(ver);
-                                System.Version updateVer = new System.Version(firstUpdate.UpdateVersion);
+                                System.Version updateVer = new System.Version(prerequisite.UpdateVersion);
 
                                 // The prerequisite's version is compared with the version
                                 // installed now. If the installed version is still older, the
@@ -1312,7 +1312,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                 // recorded as failed and is not installed.
                                 if (updateVer > installedVer)
                                 {
-                                    Logger.DefaultInstance.TryLog(null, UpdateManagerConstants.prerequisitesSatisfyError + updateToInstall.Name + UpdateManagerConstants.prerequisitesSatisfyErrorCont + firstUpdate.Name);
+                                    Logger.DefaultInstance.TryLog(null, UpdateManagerConstants.prerequisitesSatisfyError + updateToInstall.Name + UpdateManagerConstants.prerequisitesSatisfyErrorCont + prerequisite.Name);
                                     firstFailureDetected = true;
                                     _failedInstalls.Add(updateToInstall);
                                     FireEvent(UpdateProcessControllerEvent.UpdateInstalled, new UpdateStatusEventArgs(updateToInstall, false, (int)UpdateManagerErrors.FailedToInstallPrerequisiteError));
@@ -1322,7 +1322,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                     // Even when the version check passes, a prerequisite that
                                     // failed to download or install in this session fails the
                                     // dependent update too.
-                                    if (_failedInstalls.Contains(firstUpdate) || _failedDownloads.Contains(firstUpdate))
+                                    if (_failedInstalls.Contains(prerequisite) || _failedDownloads.Contains(prerequisite))
                                     {
                                         firstFailureDetected = true;
                                         _failedInstalls.Add(updateToInstall);
@@ -1400,8 +1400,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
                         // History and server logs are written after every dequeued update,
                         // including ones skipped for failed prerequisites. The finally block makes
                         // sure this happens even when the install throws.
-                        WriteInstallationHistory(c_objUpdateScheduleInfo.scheduleInfo.AutomaticallyInstallUpdates);
-                        WriteInstallationLogsOnServer(c_objUpdateScheduleInfo.scheduleInfo.AutomaticallyInstallUpdates);
+                        WriteInstallationHistory(updateScheduleInfo.scheduleInfo.AutomaticallyInstallUpdates);
+                        WriteInstallationLogsOnServer(updateScheduleInfo.scheduleInfo.AutomaticallyInstallUpdates);
                     }
                 }
                 else
@@ -1473,13 +1473,13 @@ namespace Torlalor.UpdateManager.UpdateProcess
             // The local directories of updates that failed to install are removed. The read-only
             // attribute is cleared on the top directory only before the recursive delete. A
             // failure to delete is logged and does not stop the loop over the other updates.
-            foreach (Update upl in _failedInstalls)
+            foreach (Update failedUpdate in _failedInstalls)
             {
                 try
                 {
-                    if (Directory.Exists(upl.LocalDirectory))
+                    if (Directory.Exists(failedUpdate.LocalDirectory))
                     {
-                        di = new DirectoryInfo(upl.LocalDirectory);
+                        di = new DirectoryInfo(failedUpdate.LocalDirectory);
                         di.Attributes = di.Attributes & ~FileAttributes.ReadOnly;
                         di.Delete(true);
                         di = null;
@@ -1487,7 +1487,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                 }
                 catch (Exception ex)
                 {
-                    Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage("Inside InstallUpdates () : Failed to Deleted Product : ") + upl.Name);
+                    Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage("Inside InstallUpdates () : Failed to Deleted Product : ") + failedUpdate.Name);
                     Logger.DefaultInstance.TryLog(this, ex);
                 }
             }
@@ -1727,7 +1727,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             // Peek always looks at the current head. The Dequeue/Enqueue below
                             // rotates the queue, so each pass looks at a different update.
                             Update update = _queuedInstallations.Peek();
-                            bool flagPre = false;
+                            bool prerequisitePending = false;
                             if (update != null)
                             {
                                 // PrerequisitesId is enumerated without a null check. An update
@@ -1746,56 +1746,56 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                                 if (prerequisitesId == updateQueuedInstallation.UpdateId)
                                                 {
                                                     Logger.DefaultInstance.TryLog(null, LogMessages.GetLogMessage("Inside GetNextUpdateToInstall _queuedInstallations prerequisitesId : ") + prerequisitesId);
-                                                    flagPre = true;
+                                                    prerequisitePending = true;
                                                     break;
                                                 }
                                             }
                                         }
-                                        if (flagPre)
+                                        if (prerequisitePending)
                                         {
                                             break;
                                         }
                                         if (_activeDownloads != null)
                                         {
-                                            foreach (var activeDownloads in _activeDownloads)
+                                            foreach (var activeDownload in _activeDownloads)
                                             {
                                                 Logger.DefaultInstance.TryLog(null, LogMessages.GetLogMessage("Inside GetNextUpdateToInstall _activeDownloads slab : ") + prerequisitesId);
 
-                                                if (activeDownloads != null)
+                                                if (activeDownload != null)
                                                 {
                                                     // Prerequisites are matched by UpdateId, not by
                                                     // reference, so an update counts as pending when any
                                                     // active downloader carries the same id.
-                                                    if (prerequisitesId == activeDownloads.Update.UpdateId)
+                                                    if (prerequisitesId == activeDownload.Update.UpdateId)
                                                     {
                                                         Logger.DefaultInstance.TryLog(null, LogMessages.GetLogMessage("Inside GetNextUpdateToInstall _activeDownloads prerequisitesId : ") + prerequisitesId);
-                                                        flagPre = true;
+                                                        prerequisitePending = true;
                                                         break;
                                                     }
                                                 }
                                             }
                                         }
-                                        if (flagPre)
+                                        if (prerequisitePending)
                                         {
                                             break;
                                         }
                                         if (_queuedDownloads != null)
                                         {
-                                            foreach (var queuedDownloads in _queuedDownloads)
+                                            foreach (var queuedDownload in _queuedDownloads)
                                             {
                                                 Logger.DefaultInstance.TryLog(null, LogMessages.GetLogMessage("Inside GetNextUpdateToInstall _queuedDownloads 1 : ") + prerequisitesId);
-                                                if (queuedDownloads != null)
+                                                if (queuedDownload != null)
                                                 {
-                                                    if (prerequisitesId == queuedDownloads.Update.UpdateId)
+                                                    if (prerequisitesId == queuedDownload.Update.UpdateId)
                                                     {
                                                         Logger.DefaultInstance.TryLog(null, LogMessages.GetLogMessage("Inside GetNextUpdateToInstall _queuedDownloads prerequisitesId : ") + prerequisitesId);
-                                                        flagPre = true;
+                                                        prerequisitePending = true;
                                                         break;
                                                     }
                                                 }
                                             }
                                         }
-                                        if (flagPre)
+                                        if (prerequisitePending)
                                         {
                                             break;
                                         }
@@ -1804,7 +1804,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                 }
                             }
 
-                            if (flagPre)
+                            if (prerequisitePending)
                             {
                                 _queuedInstallations.Dequeue();
                                 _queuedInstallations.Enqueue(update);
@@ -2175,9 +2175,9 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     {
                         UpdateProcessManager.Logger.TryLog(this, UpdateManagerConstants.ResumingUpdateDownload);
 
-                        ICommunicationProvider objectCommunicationProvider = GetCommunicationProvider();
+                        ICommunicationProvider communicationProvider = GetCommunicationProvider();
 
-                        if (objectCommunicationProvider.ConnectedToInternet)
+                        if (communicationProvider.ConnectedToInternet)
                         {
                             PerformResume();
                             _downloadsPausedBySystemStandby = false;
@@ -2187,10 +2187,10 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             // Retries the connection check up to MaximamAttempts times, waiting
                             // TimeDelay between tries. This runs inside the lock, so other locked
                             // work waits until it is done.
-                            for (int iCtr = 1; iCtr <= UpdateManagerConstants.MaximamAttempts && _downloadsPausedBySystemStandby; iCtr++)
+                            for (int attempt = 1; attempt <= UpdateManagerConstants.MaximamAttempts && _downloadsPausedBySystemStandby; attempt++)
                             {
                                 Thread.Sleep(UpdateManagerConstants.TimeDelay);
-                                if (objectCommunicationProvider.ConnectedToInternet)
+                                if (communicationProvider.ConnectedToInternet)
                                 {
                                     PerformResume();
                                     _downloadsPausedBySystemStandby = false;
@@ -2401,18 +2401,18 @@ namespace Torlalor.UpdateManager.UpdateProcess
             if (_updateQuery != null)
             {
                 QueryResults results = _updateQuery.QueryForUpdates();
-                IList<Update> masterUpdates = results.UpdatesRequiringDownload;
-                IList<Update> installerUpdates = results.UpdatesReadyToInstall;
+                IList<Update> updatesRequiringDownload = results.UpdatesRequiringDownload;
+                IList<Update> updatesReadyToInstall = results.UpdatesReadyToInstall;
 
                 bool needToStartInstaller = false;
                 bool anyInstallationFound = false;
-                if (masterUpdates.Count > 0)
+                if (updatesRequiringDownload.Count > 0)
                 {
                     List<Update> updatesNotFailed = new List<Update>();
 
                     lock (_syncLock)
                     {
-                        foreach (Update update in masterUpdates)
+                        foreach (Update update in updatesRequiringDownload)
                         {
                             // Updates that already failed, or were skipped after a failure, in this
                             // session are not queued again, so a repeated query cannot loop on the
@@ -2449,11 +2449,11 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     }
                 }
 
-                if (installerUpdates.Count > 0)
+                if (updatesReadyToInstall.Count > 0)
                 {
                     //Create a list to easily add to our queue.
                     List<Update> updatesNotFailed = new List<Update>();
-                    foreach (Update update in installerUpdates)
+                    foreach (Update update in updatesReadyToInstall)
                     {
                         if (!_failedDownloads.Contains(update) && !_failedInstalls.Contains(update) && !_skippedInstalls.Contains(update))
                         {
