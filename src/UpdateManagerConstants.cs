@@ -36,13 +36,13 @@ namespace Torlalor.UpdateManager
         public const string NAFileVersion = "N/A";
 
         /// <summary>Milliseconds between checks whether a product has been closed.</summary>
-        public const int TimeStamp = 1000;
+        public const int ProductCloseCheckInterval = 1000;
 
         /// <summary>Milliseconds between checks for a connection after standby.</summary>
         public const int TimeDelay = 5000;
 
         /// <summary>Checks for a connection after standby; also the retries of an empty speed test read.</summary>
-        public const int MaximamAttempts = 3;
+        public const int MaximumAttempts = 3;
 
         // Log texts.
         public const string prerequisitesSatisfyError = "Prerequisite not satisfied: ";
@@ -50,7 +50,7 @@ namespace Torlalor.UpdateManager
         public const string ProcessKilled = "Process ended for the automatic installation: ";
         public const string DialogBoxCloseStatus = "Automatic installation dialog closed.";
         public const string InstallerThreadStart = "Starting the installer thread.";
-        public const string TestRequestSteamError = "The speed test response has no stream.";
+        public const string TestRequestStreamError = "The speed test response has no stream.";
         public const string NetworkSpeedError = "Could not measure the network speed: ";
         public const string NetworkUnstable = "The network is unstable.";
         public const string TaskEndError = "Could not end the process: ";

@@ -922,7 +922,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
                                         if (stream == null)
                                         {
-                                            UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.TestRequestSteamError));
+                                            UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.TestRequestStreamError));
                                         }
                                         else
                                         {
@@ -972,9 +972,9 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                                 webResponse = communicationProvider.GetWebResponse("UpdateManager/testPing.txt");
                                                 // A zero-byte read does not count as a sample. The
                                                 // response is reopened and the same iteration runs
-                                                // again, up to MaximamAttempts times in all; after
+                                                // again, up to MaximumAttempts times in all; after
                                                 // that an empty read leaves its slot at 0.
-                                                if (++emptyReads <= UpdateManagerConstants.MaximamAttempts)
+                                                if (++emptyReads <= UpdateManagerConstants.MaximumAttempts)
                                                 {
                                                     iteration--; //do not increment iteration, run the test again
                                                 }
@@ -2184,10 +2184,10 @@ namespace Torlalor.UpdateManager.UpdateProcess
                         }
                         else
                         {
-                            // Retries the connection check up to MaximamAttempts times, waiting
+                            // Retries the connection check up to MaximumAttempts times, waiting
                             // TimeDelay between tries. This runs inside the lock, so other locked
                             // work waits until it is done.
-                            for (int attempt = 1; attempt <= UpdateManagerConstants.MaximamAttempts && _downloadsPausedBySystemStandby; attempt++)
+                            for (int attempt = 1; attempt <= UpdateManagerConstants.MaximumAttempts && _downloadsPausedBySystemStandby; attempt++)
                             {
                                 Thread.Sleep(UpdateManagerConstants.TimeDelay);
                                 if (communicationProvider.ConnectedToInternet)

@@ -430,7 +430,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             break;
                         }
 
-                        Thread.Sleep(UpdateManagerConstants.TimeStamp);
+                        Thread.Sleep(UpdateManagerConstants.ProductCloseCheckInterval);
                     }
 
                     if (!Cancel)
@@ -451,7 +451,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                         break;
                     }
 
-                    Thread.Sleep(UpdateManagerConstants.TimeStamp);
+                    Thread.Sleep(UpdateManagerConstants.ProductCloseCheckInterval);
                 }
 
                 if (!Cancel)
