@@ -133,21 +133,21 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
             try
             {
-                var isSelfUpdate = false;
+                var canInstall = false;
 
                 if (UpdateType.SelfUpdate == _update.Type && ProductTypes.CES == _update.Product)
                 {
-                    isSelfUpdate = true;
+                    canInstall = true;
                 }
                 else
                 {
-                    isSelfUpdate = LockProduct();
-                    locked = isSelfUpdate;
+                    canInstall = LockProduct();
+                    locked = canInstall;
                 }
 
-                if (isSelfUpdate)
+                if (canInstall)
                 {
-                    using (IUpdateInstaller m_installer = GetInstaller())
+                    using (IUpdateInstaller installer = GetInstaller())
                     {
                         _update.OnInstalling();
 
@@ -158,9 +158,8 @@ namespace Torlalor.UpdateManager.UpdateProcess
                         {
                             if (!WinVerifyTrustWithPolicy(installerFile, trustError))
                             {
-                                var errorExp = new ErrorException(DownloadResult.UntrustedCertificate);
                                 Logger.DefaultInstance.TryLog(this, string.Concat(Torlalor.UpdateManager.Utilities.LogMessages.GetLogMessage("Authenticode file:"), installerFile, " verification failed with resultCode: ", trustError));
-                                throw errorExp;
+                                throw new ErrorException(DownloadResult.UntrustedCertificate);
                             }
                             else
                             {
@@ -168,9 +167,9 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             }
                         }
 
-                        if (null != m_installer)
+                        if (null != installer)
                         {
-                            _update.UpdateResult = m_installer.InstallUpdate(_update, out returnCode);
+                            _update.UpdateResult = installer.InstallUpdate(_update, out returnCode);
 
                             if (_update is ExecutableUpdate)
                             {
@@ -285,28 +284,28 @@ namespace Torlalor.UpdateManager.UpdateProcess
         private bool checkAlreadyRunning()
         {
             bool createdNew = false;
-            bool setVar = false;
-            string appname = "CERTO6:UpdateManager:UM:ServiceAndProcess,CERTOR6:UpdateManager:UM:ServiceAndProcess";
-            foreach (string siAppName in appname.Split(','))
+            bool alreadyRunning = false;
+            string mutexNames = "CERTO6:UpdateManager:UM:ServiceAndProcess,CERTOR6:UpdateManager:UM:ServiceAndProcess";
+            foreach (string mutexName in mutexNames.Split(','))
             {
-                Mutex mutex = new Mutex(true, siAppName, out createdNew);
+                Mutex mutex = new Mutex(true, mutexName, out createdNew);
                 mutex.Close();
                 if (!createdNew)
                 {
-                    setVar = true;
+                    alreadyRunning = true;
                     break;
                 }
             }
-            return setVar;
+            return alreadyRunning;
         }
 
         public bool StartSelfUpdate(int procId)
         {
             try
             {
-                using (IUpdateInstaller m_installer = GetInstaller())
+                using (IUpdateInstaller installer = GetInstaller())
                 {
-                    return m_installer.StartSelfUpdate(_update, procId);
+                    return installer.StartSelfUpdate(_update, procId);
                 }
             }
             catch (Exception exception)
@@ -324,9 +323,9 @@ namespace Torlalor.UpdateManager.UpdateProcess
         {
             try
             {
-                using (IUpdateInstaller m_installer = GetInstaller())
+                using (IUpdateInstaller installer = GetInstaller())
                 {
-                    return m_installer.OnSelfUpdateCompleted(selfUpdateFilenameToDelete, procId);
+                    return installer.OnSelfUpdateCompleted(selfUpdateFilenameToDelete, procId);
                 }
             }
             catch (Exception exception)
@@ -462,9 +461,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
             if (!Cancel)
             {
-                bool lockResult = ProductController.LockProduct(_update.ProductId);
-
-                if (!lockResult)
+                if (!ProductController.LockProduct(_update.ProductId))
                 {
                     throw new ErrorException(UpdateManagerErrors.ProductAlreadyRunning);
                 }
@@ -481,13 +478,11 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
         protected virtual void OnProductCloseRequired(string productName)
         {
-            var doRaise = _productCloseRequired;
+            var handler = _productCloseRequired;
 
-            if (null != doRaise)
+            if (null != handler)
             {
-                var e = new ProductCloseRequiredEventArgs(productName);
-
-                doRaise(this, e);
+                handler(this, new ProductCloseRequiredEventArgs(productName));
             }
         }
 
@@ -495,9 +490,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
         {
             if (null != _productRunningDialogCloseRequired)
             {
-                var e = new EventArgs();
-
-                _productRunningDialogCloseRequired(this, e);
+                _productRunningDialogCloseRequired(this, new EventArgs());
             }
         }
 
@@ -505,9 +498,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
         {
             if (null != _restartrequired)
             {
-                var e = new EventArgs();
-
-                _restartrequired(this, e);
+                _restartrequired(this, new EventArgs());
             }
         }
 
