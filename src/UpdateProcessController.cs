@@ -703,14 +703,12 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     // it. The countdown and running-product checks all happen in
                     // dialogBoxTimer_Tick while this call waits.
                     frmAutomaticallyInstallUpdatesMsg.ShowDialog();
-                    var aplCheck = frmAutomaticallyInstallUpdatesMsg.getApplicationStatus();
-                    if (!aplCheck)
+                    if (!frmAutomaticallyInstallUpdatesMsg.IsPostponed())
                     {
                         // A seconds value of 0 with the timer stopped means the tick handler ended
                         // the countdown itself. That handler zeroes the seconds before it closes
                         // the form.
-                        int sec = int.Parse(countDownTimer.Seconds.ToString(CultureInfo.InvariantCulture),CultureInfo.InvariantCulture);
-                        if (!dialogBoxTimer.Enabled && sec == 0)
+                        if (!dialogBoxTimer.Enabled && countDownTimer.Seconds == 0)
                         {
                             if (requireDownloadList.Count > 0)
                             {
@@ -722,8 +720,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                     // At the end of the countdown, updates whose product is still
                                     // running are installed only if ending its process works.
                                     // Updates whose product is not running are installed directly.
-                                    bool prdRunningCheck = ProductController.CheckProductIsRunning(update.ProductId);
-                                    if (prdRunningCheck)
+                                    if (ProductController.CheckProductIsRunning(update.ProductId))
                                     {
                                         string executableName = null;
                                         foreach (ProductExecutableName productExecutable in productExecutables)
@@ -749,8 +746,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                             }
                                         }
                                         string runningProductName = ProductController.GetProductName(update.ProductId);
-                                        bool exeTerminateStatus = CheckTaskKill(reqExeName);
-                                        if (exeTerminateStatus)
+                                        if (CheckTaskKill(reqExeName))
                                         {
                                             Logger.DefaultInstance.TryLog(this, LogMessages.GetLogMessage(UpdateManagerConstants.ProcessKilled) + runningProductName);
                                             installInternalList.Add(update);
@@ -1347,7 +1343,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                                     // Reads the static status that SelfUpdateRestartRequiredStatus
                                     // last stored. If that status is true, the self update is
                                     // installed now; otherwise the application is asked to exit.
-                                    if (Convert.ToBoolean(UpdateProcessController._restartStatus))
+                                    if (UpdateProcessController._restartStatus)
                                     {
                                         if (updateToInstall != null)
                                         {
@@ -1585,9 +1581,9 @@ namespace Torlalor.UpdateManager.UpdateProcess
                             success = true;
                             errorToPass = 0;
                         }
-                        else if (-9999 == (int)result)
+                        else if (UpdateResult.Cancelled == result)
                         {
-                            // A result of -9999 is treated as the user cancelling at the install
+                            // A cancelled result is treated as the user cancelling at the install
                             // step. The whole process is cancelled, and success is reported as
                             // true, so the update is not added to the failed installs.
                             PerformCancel();
@@ -1689,7 +1685,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Installer_ProductRunningDialogCloseRequired(object sender, System.EventArgs e)
         {
-            FireEvent(UpdateProcessControllerEvent.ProductRunningDialogCloseRequired, (System.EventArgs)e);
+            FireEvent(UpdateProcessControllerEvent.ProductRunningDialogCloseRequired, e);
         }
 
 
@@ -1701,7 +1697,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Installer_RestartRequired(object sender, System.EventArgs e)
         {
-            FireEvent(UpdateProcessControllerEvent.RestartRequired, (System.EventArgs)e);
+            FireEvent(UpdateProcessControllerEvent.RestartRequired, e);
         }
 
         /// <summary>
@@ -2024,8 +2020,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
                     // at the limit. After a lost connection, nothing new is started.
                     if (_queuedDownloads.Count != 0 && _lostConnection == false)
                     {
-                        IUpdateDownloader queuedDownloader = _queuedDownloads.Dequeue();
-                        StartDownload(queuedDownloader);
+                        StartDownload(_queuedDownloads.Dequeue());
                     }
                     // Only a successful download moves on to install. A failure is recorded, which
                     // blocks updates that need it as a prerequisite, and it is reported to the

@@ -49,7 +49,7 @@ namespace Torlalor.UpdateProcess.HelperDialogs
       /// Tells whether the user postponed the installation: true when the dialog was last closed
       /// with the Postpone button, false when it was closed in any other way.
       /// </summary>
-      public bool getApplicationStatus()
+      public bool IsPostponed()
       {
          return _postponed;
       }
