@@ -616,20 +616,20 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 				UpdateProcessManager.Logger.TryLog(this, LogMessages.GetLogMessage("An unexpected error occurred while downloading ") + _update.Name + ".");
 				UpdateProcessManager.Logger.TryLog(this, e);
 				ErrorException ee = e as ErrorException;
-				int errorMsg;
+				int errorNumber;
 				if (ee != null) {
 					if (ee.ErrorNumber == (int)DownloadManagerErrors.DM_SERVERERROR) {
-						errorMsg = (int)DownloadManagerErrors.DM_SERVER_MAINTENANCE;
+						errorNumber = (int)DownloadManagerErrors.DM_SERVER_MAINTENANCE;
 					}
 					else {
 						FireEvent(EventName.ErrorOccurred, new ErrorOccurredEventArgs(ee));
-						errorMsg = ee.ErrorNumber;
+						errorNumber = ee.ErrorNumber;
 					}
 				}
 				else {
-					errorMsg = (int)DownloadManagerErrors.APPLICATION_UNKNOWN_ERROR;
+					errorNumber = (int)DownloadManagerErrors.APPLICATION_UNKNOWN_ERROR;
 				}
-				FireEvent(EventName.Downloaded, new UpdateStatusEventArgs(_update, false, errorMsg));
+				FireEvent(EventName.Downloaded, new UpdateStatusEventArgs(_update, false, errorNumber));
 			}
 		}
 
@@ -659,8 +659,7 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 			}
 
 			try {
-				bool fileModifiedFlag = CheckExistingFileInfo(url, destinationFilename, fileSize);
-				if (fileModifiedFlag) {
+				if (CheckExistingFileInfo(url, destinationFilename, fileSize)) {
 					DeleteFile(destinationFilename);
 					_bytesDownloaded = ComputeBytesAlreadyDownloaded(_update);
 				}
@@ -1112,8 +1111,7 @@ namespace Torlalor.UpdateManager.UpdateProcess {
 			if (isValid) {
 				//If all the files are valid, return an array of length 1 since we don't
 				//check the array for the package anyway.
-				int[] array = new int[1];
-				return array;
+				return new int[1];
 			} else {
 				return fileStatus;
 			}
