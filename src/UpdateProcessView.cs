@@ -29,7 +29,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
        /// configuration information set by the administrator for 
        /// the product updates check to occur periodically.
        /// </summary>
-       private ScheduleInfo __scheduleInfo = new UpdateScheduleInfo().scheduleInfo;
+       private ScheduleInfo _scheduleInfo = new UpdateScheduleInfo().scheduleInfo;
 
       // Our controller.
       protected IUpdateProcessController _controller;
@@ -519,7 +519,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
          // The schedule settings are reloaded on every call, so the auto-install choice reflects
          // the current configuration. On a worker thread they load once before marshalling and
          // again on the UI thread.
-         __scheduleInfo = new UpdateScheduleInfo().scheduleInfo;
+         _scheduleInfo = new UpdateScheduleInfo().scheduleInfo;
          if (this.InvokeRequired)
          {
             this.Invoke(new EventHandler<UpdateEventArgs>(Controller_UpdateInstallCancelled), new object[] { sender, e });
@@ -527,7 +527,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
          }
 
          // Display that the installation was cancelled.
-         if (!__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_scheduleInfo.AutomaticallyInstallUpdates)
             UpdateInstallRow(e.Update, Strings.InstallationCancelled, Color.Black);
          else
          {
@@ -628,7 +628,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
             return;
          }
          // In auto-install mode the install grid is not driven per update.
-         if (!__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_scheduleInfo.AutomaticallyInstallUpdates)
          {
             this.SetInstallRowToProgressBar(e.Update);
             _installingUpdate = e.Update;
@@ -643,13 +643,13 @@ namespace Torlalor.UpdateManager.UpdateProcess
       /// <param name="e"></param>
       protected virtual void Controller_UpdateInstalled(object sender, UpdateStatusEventArgs e)
       {
-          __scheduleInfo = new UpdateScheduleInfo().scheduleInfo; 
+          _scheduleInfo = new UpdateScheduleInfo().scheduleInfo; 
           if (this.InvokeRequired)
          {
             this.Invoke(new EventHandler<UpdateStatusEventArgs>(Controller_UpdateInstalled), new object[] { sender, e });
             return;
          }
-         if (!__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_scheduleInfo.AutomaticallyInstallUpdates)
          {
             // An error code of 1603 for this product is caused by a DLL issue related with
             // Microsoft's TLS which must be resolved by restarting the update manager. If the error code is 1603 then automatically
@@ -738,7 +738,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
             this.Invoke(new EventHandler<UpdateDownloadProgressUpdatedEventArgs>(Controller_UpdateDownloadProgressUpdated), new object[] { sender, e });
             return;
          }
-         if (!__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_scheduleInfo.AutomaticallyInstallUpdates)
          {
             // The progress fraction runs from 0 to 1 and is truncated to a whole percent, so 0.456
             // becomes 45. The progress bar range is 0 to 100.
@@ -780,7 +780,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
          // The count rises in both modes, but the pause label and the row are only touched when
          // rows are shown.
          _downloadingUpdatesCount++;
-         if (!__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_scheduleInfo.AutomaticallyInstallUpdates)
          {
             this.UpdatePauseLabelStatus();            
             this.UpdateDownloadRow(e.Update, 0);
@@ -794,13 +794,13 @@ namespace Torlalor.UpdateManager.UpdateProcess
       /// <param name="e"></param>
       protected virtual void Controller_UpdateDownloaded(object sender, UpdateStatusEventArgs e)
       {
-          __scheduleInfo = new UpdateScheduleInfo().scheduleInfo; 
+          _scheduleInfo = new UpdateScheduleInfo().scheduleInfo; 
           if (this.InvokeRequired)
          {
             this.Invoke(new EventHandler<UpdateStatusEventArgs>(Controller_UpdateDownloaded), new object[] { sender, e });
             return;
          }
-         if (!__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_scheduleInfo.AutomaticallyInstallUpdates)
          {
             if (e.Success)
             {
@@ -888,7 +888,7 @@ namespace Torlalor.UpdateManager.UpdateProcess
 
          // While paused or cancelled the rate cell keeps the zero text written by the pause or
          // cancel handlers, and it stays hidden when updates install automatically.
-         if (!_paused && !_cancelled && !__scheduleInfo.AutomaticallyInstallUpdates)
+         if (!_paused && !_cancelled && !_scheduleInfo.AutomaticallyInstallUpdates)
          {
             _downloadStatusGrid.DataRows[0].Cells[0].Value = downloadRateText.ToString();            
          }
