@@ -10,7 +10,7 @@ namespace UpdateManager.Tests
 {
     public class ControllerTests
     {
-        // J17: the measured speed (KB/s) and count of infinite samples set the parallel downloads.
+        // The measured speed (KB/s) and count of infinite samples set the parallel downloads.
         [Fact]
         public void MaxDownloadsFollowTheMeasuredSpeed()
         {

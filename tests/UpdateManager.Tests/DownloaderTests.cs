@@ -11,7 +11,7 @@ namespace UpdateManager.Tests
 {
     public class DownloaderTests
     {
-        // J4: an update on a network share (a local folder stands for it) is copied and checked.
+        // An update on a network share (a local folder stands for it) is copied and checked.
         [Fact]
         public void NetworkShareDownloadIsCopiedAndValidated()
         {

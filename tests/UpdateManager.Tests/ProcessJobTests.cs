@@ -18,11 +18,11 @@ using E = Torlalor.UpdateManager.UpdateProcess.UpdateProcessControllerEvent;
 namespace UpdateManager.Tests
 {
     /// <summary>
-    /// Jobs J6 and J11–J15, each through the real controller, downloader and installer with the stand-ins.
+    /// Jobs of the update process, each through the real controller, downloader and installer with the stand-ins.
     /// </summary>
     public class ProcessJobTests
     {
-        // J6: an update larger than the free disk space fails with DM_DRIVESPACE; a file name that
+        // An update larger than the free disk space fails with DM_DRIVESPACE; a file name that
         // leaves the update's folder fails with DM_INVALID_PARAM and nothing is written outside it.
         [Fact]
         public void TooLittleDiskOrAFileNameLeavingTheFolderFailsTheDownload()
@@ -47,7 +47,7 @@ namespace UpdateManager.Tests
             Assert.Equal((int)DownloadManagerErrors.DM_NOT_ENOUGH_RIGHT, DownloaderTests.Download(blocked).ErrorCode);
         }
 
-        // J11: a restart-required update is announced (UpdateInstallingRestartRequired) before it
+        // A restart-required update is announced (UpdateInstallingRestartRequired) before it
         // installs. Its installer fails (exit 5), so the installer asks no restart question.
         [Fact]
         public void RestartRequiredUpdateIsAnnouncedBeforeItInstalls()
@@ -68,7 +68,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J12: an updateSelf update of the update manager is handed to the installer service's
+        // An updateSelf update of the update manager is handed to the installer service's
         // StartSelfUpdate (which waits for this process to end), and the program is asked to exit.
         [Fact]
         public void SelfUpdateIsHandedToTheInstallerServiceAndAsksToExit()
@@ -90,7 +90,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J13: with automatic installation, no lists are shown; the countdown dialog names the
+        // With automatic installation, no lists are shown; the countdown dialog names the
         // running product, closes once it has ended, and the updates are downloaded and installed.
         [Fact]
         public void AutomaticInstallationWaitsForTheRunningProductThenInstalls()
@@ -157,7 +157,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J14: an update added to the catalog while the process runs is found by the query, downloaded
+        // An update added to the catalog while the process runs is found by the query, downloaded
         // and installed; the installed ones are not offered again, so the process completes.
         [Fact]
         public void UpdateAddedToTheCatalogDuringTheProcessIsInstalled()
@@ -183,7 +183,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J15: with the server gone, the running download fails with the connection error, the
+        // With the server gone, the running download fails with the connection error, the
         // queued one is failed once with it, the error is reported once and the process ends.
         [Fact]
         public void LostConnectionFailsTheDownloadsOnceWithOneError()

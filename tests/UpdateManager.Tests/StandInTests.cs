@@ -19,7 +19,7 @@ namespace UpdateManager.Tests
     /// </summary>
     public class StandInTests
     {
-        // J2: an update is downloaded over HTTP into its local directory and checked.
+        // An update is downloaded over HTTP into its local directory and checked.
         [Fact]
         public void HttpDownloadArrivesWholeAndValid()
         {
@@ -44,7 +44,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J3: a partial file is completed with a Range request; only the rest is fetched.
+        // A partial file is completed with a Range request; only the rest is fetched.
         [Fact]
         public void PartialDownloadIsResumed()
         {
@@ -71,7 +71,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J9: two queued updates are downloaded and installed in prerequisite order.
+        // Two queued updates are downloaded and installed in prerequisite order.
         [Fact]
         public void UpdatesInstallInPrerequisiteOrder()
         {

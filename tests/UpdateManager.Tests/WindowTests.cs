@@ -27,7 +27,7 @@ namespace UpdateManager.Tests
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        // J1: the window opens with the updates queued; a second start is refused.
+        // The window opens with the updates queued; a second start is refused.
         [Fact]
         public void StartOpensTheWindowWithTheQueuedUpdates()
         {
@@ -52,7 +52,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J1: bad arguments of the manager's and the controller's StartUpdateProcess.
+        // Bad arguments of the manager's and the controller's StartUpdateProcess.
         [Fact]
         public void StartRefusesBadArguments()
         {
@@ -76,7 +76,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J5: a download that fails its check shows red "Download failed (n)" with a link to error n.
+        // A download that fails its check shows red "Download failed (n)" with a link to error n.
         [Fact]
         public void FailedCheckShowsTheErrorLink()
         {
@@ -102,7 +102,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J7: "Pause all downloads" stops the download and shows it; resuming finishes it.
+        // "Pause all downloads" stops the download and shows it; resuming finishes it.
         [Fact]
         public void PauseAndResumeAllDownloads()
         {
@@ -132,7 +132,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J8: Cancel stops the download, removes its files, cancels the queued install; the button turns OK.
+        // Cancel stops the download, removes its files, cancels the queued install; the button turns OK.
         [Fact]
         public void CancelStopsTheProcess()
         {
@@ -161,7 +161,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J10: the "close product" dialog shows while the product runs and closes when it ends.
+        // The "close product" dialog shows while the product runs and closes when it ends.
         [Fact]
         public void InstallWaitsForTheRunningProduct()
         {
@@ -186,7 +186,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J10: Cancel in the "close product" dialog cancels the install.
+        // Cancel in the "close product" dialog cancels the install.
         [Fact]
         public void ProductDialogCancelStopsTheInstall()
         {
@@ -213,7 +213,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J16: closing before completion hides to the tray, double-click restores; OK after completion finishes.
+        // Closing before completion hides to the tray, double-click restores; OK after completion finishes.
         [Fact]
         public void OkAfterCompletionFinishesTheProcess()
         {
@@ -248,7 +248,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J13 with the window open (an error dialog's owner has its handle): the last install
+        // Automatic installation with the window open (an error dialog's owner has its handle): the last install
         // ends the process instead of hiding the window to the tray.
         [Fact]
         public void AutomaticInstallationEndsWithTheWindowOpen()
@@ -281,7 +281,7 @@ namespace UpdateManager.Tests
             }
         }
 
-        // J18: a window moved, then hidden, reopens where it was.
+        // A window moved, then hidden, reopens where it was.
         [Fact]
         public void WindowReopensWhereItWasMoved()
         {
